@@ -196,10 +196,10 @@ namespace WelraVia {
  }
  class Setup : Form {
     [DllImport("dwmapi.dll")] static extern int DwmSetWindowAttribute(IntPtr h,int a,ref int v,int size);
+    ComboBox locations=new ComboBox(); Label status=new Label(); Button install; Color teal=Color.FromArgb(0,185,189);
     /// <summary>
     /// MinimumSize and MaximumSize are both set to the current size, which fixes the window size.
     /// </summary>
-    ComboBox locations=new ComboBox(); Label status=new Label(); Button install; Color teal=Color.FromArgb(0,185,189);
     public Setup(){
         Text="PelneTia • X-Plane Setup"; ClientSize=new Size(900,620); MinimumSize=MaximumSize=Size; FormBorderStyle=FormBorderStyle.FixedSingle; MaximizeBox=false; StartPosition=FormStartPosition.CenterScreen;
         BackColor=Color.FromArgb(8,24,37); ForeColor=Color.White; Font=new Font("Segoe UI",10);
