@@ -31,12 +31,9 @@ namespace WelraVia {
         // Removal uses the same backup root as Install, with a "removed-" prefix that keeps
         // uninstall backups apart from upgrade backups.
         string removed = Path.Combine(root, ".pelnetia-plugin-backups", "removed-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + "-" + Guid.NewGuid().ToString("N").Substring(0, 6), "FlightCommand");
-        // This checks each fixed path for a link just before the move. All is used only to run the
-        // check on each item, and its result is discarded.
-        new[] { target, Path.Combine(root, "Resources", "plugins"), Path.Combine(root, "Resources"), root, Path.Combine(root, ".pelnetia-plugin-backups") }.All(p => {
+        // This checks each fixed path for a link just before the move.
+        foreach (var p in new[] { target, Path.Combine(root, "Resources", "plugins"), Path.Combine(root, "Resources"), root, Path.Combine(root, ".pelnetia-plugin-backups") })
             if (Directory.Exists(p) && (File.GetAttributes(p) & FileAttributes.ReparsePoint) != 0) throw new IOException("Linked paths are unsupported.");
-            return true;
-        });
         Directory.CreateDirectory(Path.GetDirectoryName(removed));
         Directory.Move(target, removed);
         return removed;
