@@ -205,7 +205,7 @@ namespace WelraVia {
         // otherwise.
         if(sidebarStream!=null) Controls.Add(new PictureBox{Image=Image.FromStream(sidebarStream),SizeMode=PictureBoxSizeMode.StretchImage,Bounds=new Rectangle(0,0,285,620)});
         var logoStream=Assembly.GetExecutingAssembly().GetManifestResourceStream("brand.png");
-        if(sidebarStream==null && logoStream!=null){var logo=new PictureBox{Image=Image.FromStream(logoStream),SizeMode=PictureBoxSizeMode.Zoom,Bounds=new Rectangle(30,38,220,100),BackColor=Color.Transparent};Controls.Add(logo);}
+        if(sidebarStream==null && logoStream!=null)Controls.Add(new PictureBox{Image=Image.FromStream(logoStream),SizeMode=PictureBoxSizeMode.Zoom,Bounds=new Rectangle(30,38,220,100),BackColor=Color.Transparent});
         if(sidebarStream==null){LabelAt("YOUR FLIGHT.\nCONNECTED.",32,210,240,100,24,true); LabelAt("PelneTia for X-Plane\nWindows x64",34,332,230,60,11,false);}
         LabelAt("Connect X-Plane to PelneTia",320,48,545,70,25,true);
         LabelAt("Install the FlightCommand plugin in a few clicks.",322,132,540,35,11,false);
